@@ -4,9 +4,11 @@ using Avalonia.Controls.Primitives;
 using Avalonia.Controls.Shapes;
 using Avalonia.Controls.Templates;
 using Avalonia.Data;
+using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml.MarkupExtensions;
 using Avalonia.Media;
+using Path = Avalonia.Controls.Shapes.Path;
 
 namespace JalmeTor.KatalogExe;
 
@@ -37,10 +39,10 @@ public partial class App
                 MinHeight = 42,
                 VerticalContentAlignment = VerticalAlignment.Center,
             }.RegisterInNameScope(kapsam);
-            metinKutusu.Bind(TemplatedControl.FontSizeProperty, new TemplateBinding(TemplatedControl.FontSizeProperty));
-            metinKutusu.Bind(TemplatedControl.ForegroundProperty, new TemplateBinding(TemplatedControl.ForegroundProperty));
-            metinKutusu.Bind(InputElement.IsEnabledProperty, new TemplateBinding(InputElement.IsEnabledProperty));
-            metinKutusu.Bind(TextBox.WatermarkProperty, new TemplateBinding(AutoCompleteBox.WatermarkProperty));
+            metinKutusu.Bind(TemplatedControl.FontSizeProperty, (IBinding)new TemplateBinding(TemplatedControl.FontSizeProperty));
+            metinKutusu.Bind(TemplatedControl.ForegroundProperty, (IBinding)new TemplateBinding(TemplatedControl.ForegroundProperty));
+            metinKutusu.Bind(InputElement.IsEnabledProperty, (IBinding)new TemplateBinding(InputElement.IsEnabledProperty));
+            metinKutusu.Bind(TextBox.WatermarkProperty, (IBinding)new TemplateBinding(AutoCompleteBox.WatermarkProperty));
 
             var ok = new Path
             {
@@ -92,7 +94,7 @@ public partial class App
                     Child = liste,
                 },
             }.RegisterInNameScope(kapsam);
-            panel.Bind(Popup.PlacementTargetProperty, new TemplateBinding());
+            panel.Bind(Popup.PlacementTargetProperty, (IBinding)new TemplateBinding());
 
             return new Grid
             {

@@ -37,8 +37,6 @@ public partial class HesabimView : UserControl
         AnahtarDepo.Sil();
         try { ApiClient.Instance?.OturumKapatSync(); } catch { }
         new GirisWindow().Show();
-        if (Avalonia.Application.Current?.ApplicationLifetime
-            is Avalonia.Controls.ApplicationLifetimes.IClassicDesktopStyleApplicationLifetime dt)
-            dt.MainWindow?.Close();
+        (TopLevel.GetTopLevel(this) as Window)?.Close();
     }
 }

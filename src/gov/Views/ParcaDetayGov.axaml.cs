@@ -479,7 +479,7 @@ public partial class ParcaDetayGov : UserControl
             string url = S(e, "url");
             if (url == "") continue;
             // göreli url → tam URL
-            string tam = "https://parts-api.example" + url;
+            string tam = ApiClient.BaseUrl + url;
             try
             {
                 using var req = new System.Net.Http.HttpRequestMessage(System.Net.Http.HttpMethod.Get, tam);

@@ -300,12 +300,3 @@ public partial class AracParcaWindow : Window
         return card;
     }
 }
-
-internal sealed class ParcaRow
-{
-    public long Id { get; set; }
-    public string Marka { get; set; } = "";
-    public string ParcaNo { get; set; } = "";
-    public string Ad { get; set; } = "";
-    public string UrunTipi { get; set; } = "";
-}

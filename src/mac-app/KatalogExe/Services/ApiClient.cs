@@ -12,7 +12,8 @@ namespace JalmeTor.KatalogExe.Services;
 /// </summary>
 public sealed class ApiClient : IDisposable
 {
-    const string BaseUrl = "https://katalog.jalmetor.com";
+    /// <summary>Sunucu adresi: KATALOG_API ortam değişkeni, yoksa katalog.jalmetor.com.</summary>
+    public static string BaseUrl => Environment.GetEnvironmentVariable("KATALOG_API") ?? "https://katalog.jalmetor.com";
     readonly HttpClient _http;
 
     /// <summary>TLS pinning — sadece bu pin'ler kabul edilir.</summary>
