@@ -59,7 +59,8 @@ public static class Yardimci
         pencere.UpdateLayout();
         hedef.BringIntoView();
         pencere.UpdateLayout();
-        var nokta = hedef.TranslatePoint(new Point(hedef.Bounds.Width / 2, hedef.Bounds.Height / 2), pencere)!.Value;
+        // Metnin başına yakın tıklanır: arka planı olmayan satırlarda isabet metnin kendisidir.
+        var nokta = hedef.TranslatePoint(new Point(Math.Min(hedef.Bounds.Width / 2, 12), hedef.Bounds.Height / 2), pencere)!.Value;
         for (int i = 0; i < kez; i++)
         {
             pencere.MouseDown(nokta, MouseButton.Left);
