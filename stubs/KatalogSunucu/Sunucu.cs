@@ -142,6 +142,83 @@ public static class Sunucu
             { id = m.Id, ad = m.Ad, tr_satis = m.TrSatis, parca_sayisi = katalog.Parcalar.Count(p => p.MarkaId == m.Id) })));
         app.MapGet("/v1/tr-kategori", () => Sonuc(katalog.Kategoriler.Select(k => new { ad = k.Ad })));
 
+        // ---- Araçlar ----
+        object Meta() => new { audit = new { calisiyor = ayar.GetValue<bool>("Audit:Calisiyor"), not = ayar["Audit:Not"] ?? "" } };
+        app.MapGet("/v1/vin", (string sasi) =>
+        {
+            var vin = sasi.Trim().ToUpperInvariant();
+            if (!Katalog.VinGecerli(vin))
+                return Hata(400, "Geçersiz VIN: 17 karakter, A–Z ve 0–9 (I, O, Q hariç) olmalı.");
+            var araclar = katalog.VinEslesen(vin).Select(a => new
+            {
+                ktype = a.Ktype, arac_tip = a.Tip, arac_adi = $"{katalog.Model(a).Ad} {a.Ad}", tam_ad = katalog.TamAd(a),
+                marka_ad = katalog.AracMarkaAdi(a), model_ad = katalog.Model(a).Ad, motor_kodu = a.MotorKodu, yakit = a.Yakit,
+                kasa_tipi = a.KasaTipi, guc_kw = a.GucKw, guc_hp = a.GucHp, hacim_cc = a.HacimCc,
+                uretim_bas = a.UretimBas, uretim_bit = a.UretimBit,
+            }).ToList();
+            return Results.Json(new { sonuc = new { araclar, toplam = araclar.Count }, meta = Meta() });
+        });
+        app.MapGet("/v1/arac-marka", () => Sonuc(katalog.AracMarkalari
+            .Where(m => katalog.AracModelleri.Any(x => x.MarkaId == m.Id)).Select(m => new { id = m.Id, ad = m.Ad })));
+        app.MapGet("/v1/arac-seri", (long marka) => Sonuc(katalog.AracModelleri
+            .Where(m => m.MarkaId == marka).Select(m => m.Seri).Distinct().Select(seri => new { seri })));
+        app.MapGet("/v1/arac-model", (long marka, string seri) => Sonuc(katalog.AracModelleri
+            .Where(m => m.MarkaId == marka && m.Seri == seri).Select(m => new { id = m.Id, ad = m.Ad })));
+        app.MapGet("/v1/arac-motor", (long model) => Sonuc(katalog.AracTipleri.Where(a => a.ModelId == model).Select(a => new
+            { tip = a.Tip, ktype = a.Ktype, ad = a.Ad, motor_kodu = a.MotorKodu, yakit = a.Yakit, guc_hp = a.GucHp })));
+
+        // Fasetler: kategoriler aracın bütün parçalarından; markalar ve kriterler verilen kategoriye daraltılmış.
+        app.MapGet("/v1/kriter-faseti", (string tip, long ktype, int? kategori_id) =>
+        {
+            var parcalar = katalog.AracParcalari(tip, ktype);
+            var dar = parcalar.Where(p => kategori_id is null || p.KategoriId == kategori_id).ToList();
+            return Sonuc(new
+            {
+                kategoriler = parcalar.GroupBy(p => p.KategoriId).Select(g => new
+                    { node_id = g.Key, ad = katalog.Kategoriler.First(k => k.Id == g.Key).Ad, adet = g.Count() }),
+                markalar = dar.GroupBy(p => p.MarkaId).Select(g => new
+                    { marka_id = g.Key, marka_adi = katalog.MarkaAdi(g.First()), adet = g.Count() }).OrderBy(m => m.marka_adi),
+                kriterler = dar.SelectMany(p => p.Kriterler).GroupBy(k => k.Key).Select(g =>
+                {
+                    var kriter = katalog.Kriterler.First(k => k.Id == g.Key);
+                    return new
+                    {
+                        kriter_id = g.Key, baslik = kriter.Baslik, birim = kriter.Birim,
+                        degerler = g.GroupBy(k => k.Value).Select(d => new { deger = d.Key, adet = d.Count() }),
+                    };
+                }),
+                toplam_parca = dar.Count,
+            });
+        });
+
+        // Aracın parçaları: kategori, markalar (herhangi biri), kriter değerleri (aynı kriterde herhangi biri,
+        // farklı kriterlerde hepsi) ve q birlikte uygulanır; s 1'den başlayan sayfa.
+        app.MapGet("/v1/arac-parca", (HttpContext c, string tip, long ktype, int? limit, int? s, int? kategori_id, string? q) =>
+        {
+            var sorgu = c.Request.Query;
+            var markalar = sorgu["marka_id[]"].Select(m => long.Parse(m!)).ToHashSet();
+            var kriterler = sorgu["kriter[]"].Select(k => k!.Split(':', 2))
+                .GroupBy(k => int.Parse(k[0]), k => k[1]).ToList();
+            bool Icerir(string alan) => alan.Contains(q!.Trim(), StringComparison.OrdinalIgnoreCase);
+            var uyan = katalog.AracParcalari(tip, ktype).Where(p =>
+                (kategori_id is null || p.KategoriId == kategori_id)
+                && (markalar.Count == 0 || markalar.Contains(p.MarkaId))
+                && kriterler.All(g => p.Kriterler.TryGetValue(g.Key, out var d) && g.Contains(d))
+                && (string.IsNullOrWhiteSpace(q) || Icerir(p.ParcaNo) || Icerir(katalog.MarkaAdi(p)) || Icerir(p.Ad))).ToList();
+            int boy = Math.Max(1, limit ?? 50), sayfa = Math.Max(1, s ?? 1);
+            int sayfaSayisi = Math.Max(1, (uyan.Count + boy - 1) / boy);
+            return Results.Json(new
+            {
+                sonuc = new
+                {
+                    parcalar = uyan.Skip((sayfa - 1) * boy).Take(boy).Select(p => new
+                        { id = p.Id, marka_adi = katalog.MarkaAdi(p), parca_no = p.ParcaNo, ad = p.Ad, urun_tipi = p.UrunTipi }),
+                    toplam = uyan.Count, sayfa, sayfa_sayisi = sayfaSayisi, sonraki_var = sayfa < sayfaSayisi,
+                },
+                meta = Meta(),
+            });
+        });
+
         return app;
     }
 }

@@ -1,6 +1,7 @@
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
+using Avalonia.Input.Platform;
 using Avalonia.VisualTree;
 using JalmeTor.KatalogExe.Views;
 using Xunit;
@@ -105,7 +106,7 @@ public class ParcaTestleri
 
         Bas(gov.BtnKopyala);
         await Bekle(() => MetinVar(gov, "✓  0 986 494 526 kopyalandı"), "kopyalandı bildirimi");
-        Assert.Equal("0 986 494 526", await pencere.Clipboard!.GetTextAsync());
+        Assert.Equal("0 986 494 526", await pencere.Clipboard!.TryGetTextAsync());
 
         Bas(gov.BtnFavori);
         await Bekle(() => MetinVar(gov, "⭐ Favoriye eklendi"), "favori bildirimi");

@@ -55,7 +55,7 @@ public static class Yardimci
 
     public static void Tikla(Control hedef, int kez = 1)
     {
-        var pencere = (Window)TopLevel.GetTopLevel(hedef)!;
+        var pencere = TopLevel.GetTopLevel(hedef)!;
         pencere.UpdateLayout();
         hedef.BringIntoView();
         pencere.UpdateLayout();
