@@ -192,14 +192,18 @@ public partial class AnaWindow : Window
     private void SekmeVin(object? s, RoutedEventArgs e)   => SekmeSec(2);
     private void SekmeFavori(object? s, RoutedEventArgs e)=> SekmeSec(3);
     private void SekmeHesap(object? s, RoutedEventArgs e) => SekmeSec(4);
+    private void SekmeMarka(object? s, RoutedEventArgs e) => SekmeSec(5);
+    private void SekmeKategori(object? s, RoutedEventArgs e) => SekmeSec(6);
     private void SekmeSec(int i)
     {
-        var pills = new[]{ PillHizli, PillArac, PillVin, PillFavori, PillHesap };
+        var pills = new[]{ PillHizli, PillArac, PillVin, PillFavori, PillHesap, PillMarka, PillKategori };
         for (int k=0;k<pills.Length;k++) pills[k].IsChecked = (k==i);
         SyfHizli.IsVisible = (i==0);
         SyfArac.IsVisible  = (i==1);
         SyfVin.IsVisible   = (i==2);
         SyfFavori.IsVisible= (i==3);
         SyfHesap.IsVisible = (i==4);
+        SyfMarka.IsVisible = (i==5);
+        SyfKategori.IsVisible = (i==6);
     }
 }
