@@ -13,13 +13,6 @@ public class AracTestleri
     /// <summary>Yalnızca bir araç tipinin (CLIO IV 1.5 dCi 90, 66 parça) kalıbına ve üretim yılına uyan VIN.</summary>
     const string ClioVin = "VF15R2A5XH9123456";
 
-    static Window Pencere(Control icerik)
-    {
-        var pencere = new Window { Content = icerik, Width = 1400, Height = 900 };
-        pencere.Show();
-        return pencere;
-    }
-
     /// <summary>Listedeki parça kartlarının (marka, parça no) ikilileri; bilgi bandı hariç.</summary>
     static List<(string Marka, string No)> Kartlar(Panel liste) =>
         liste.Children.Select(k => Metinler(k)).Where(m => m.Count >= 3).Select(m => (m[0], m[1])).ToList();

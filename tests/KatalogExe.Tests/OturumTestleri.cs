@@ -72,8 +72,7 @@ public class OturumTestleri
         await using var s = await StandIn.Baslat("--Katalog:Kota=800", "--Katalog:SaniyelikLimit=7");
         await ApiClient.Instance!.GetAsync("/v1/tr-kategori");
         var hesap = new HesabimView();
-        var pencere = new Window { Content = hesap };
-        pencere.Show();
+        var pencere = Pencere(hesap);
         await Bekle(() => hesap.TxKalan.Text == "799", "kalan istek");
         Assert.Equal("7", hesap.TxLimit.Text);
         pencere.Close();

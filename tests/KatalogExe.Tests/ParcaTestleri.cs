@@ -12,13 +12,6 @@ namespace JalmeTor.KatalogExe.Tests;
 /// <summary>Hızlı arama, parça detayı ve favoriler: stand-in'e karşı.</summary>
 public class ParcaTestleri
 {
-    static Window Pencere(Control icerik)
-    {
-        var pencere = new Window { Content = icerik, Width = 1400, Height = 900 };
-        pencere.Show();
-        return pencere;
-    }
-
     [AvaloniaFact]
     public async Task Hizli_arama_parca_no_oem_no_ve_hatalar()
     {

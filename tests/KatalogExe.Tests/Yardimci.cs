@@ -12,6 +12,14 @@ namespace JalmeTor.KatalogExe.Tests;
 /// <summary>Başsız pencerelerde bekleme, tıklama ve metin arama.</summary>
 public static class Yardimci
 {
+    /// <summary>Görünümü geniş bir pencerede gösterir.</summary>
+    public static Window Pencere(Control icerik)
+    {
+        var pencere = new Window { Content = icerik, Width = 1400, Height = 900 };
+        pencere.Show();
+        return pencere;
+    }
+
     /// <summary>Koşul sağlanana dek arayüz işlerini koşturur (en çok 10 sn).</summary>
     public static async Task Bekle(Func<bool> kosul, string neyi = "koşul")
     {
