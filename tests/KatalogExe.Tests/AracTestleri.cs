@@ -1,4 +1,6 @@
+using Avalonia;
 using Avalonia.Controls;
+using Avalonia.Controls.Primitives;
 using Avalonia.Headless.XUnit;
 using Avalonia.VisualTree;
 using JalmeTor.KatalogExe.Views;
@@ -96,21 +98,31 @@ public class AracTestleri
         await using var s = await StandIn.Baslat();
         var arac = new AracIleAraView();
         var pencere = Pencere(arac);
-        static void Sec<T>(AutoCompleteBox kutu, Func<T, bool> kosul) =>
-            kutu.SelectedItem = kutu.ItemsSource!.OfType<T>().First(kosul);
+        // Kullanıcı gibi: kutuya tıklamak listesini açar, listedeki öğeye tıklamak onu seçer ve listeyi kapatır.
+        static Visual Liste(AutoCompleteBox kutu) => kutu.GetVisualDescendants().OfType<Popup>().First().Child!;
+        static void Sec(AutoCompleteBox kutu, string ad)
+        {
+            if (!kutu.IsDropDownOpen)
+            {
+                Tikla(kutu);
+                Assert.True(kutu.IsDropDownOpen);
+            }
+            Tikla(Liste(kutu), ad);
+            Assert.Equal(ad, kutu.SelectedItem?.ToString());
+            Assert.False(kutu.IsDropDownOpen);
+        }
 
         await Bekle(() => arac.CbMarka.ItemsSource is not null, "markalar");
-        arac.CbMarka.IsDropDownOpen = true;
-        var oneriler = arac.CbMarka.GetVisualDescendants().OfType<Avalonia.Controls.Primitives.Popup>().First().Child!;
-        Assert.Equal(["FIAT", "RENAULT", "TOYOTA", "VOLKSWAGEN"], Metinler(oneriler));
-        arac.CbMarka.IsDropDownOpen = false;
-        Sec<MarkaItem>(arac.CbMarka, m => m.Ad == "RENAULT");
+        Tikla(arac.CbMarka);
+        Assert.True(arac.CbMarka.IsDropDownOpen);
+        Assert.Equal(["FIAT", "RENAULT", "TOYOTA", "VOLKSWAGEN"], Metinler(Liste(arac.CbMarka)));
+        Sec(arac.CbMarka, "RENAULT");
         await Bekle(() => arac.CbSeri.IsEnabled, "seriler");
-        Sec<SeriItem>(arac.CbSeri, x => x.Ad == "CLIO");
+        Sec(arac.CbSeri, "CLIO");
         await Bekle(() => arac.CbModel.IsEnabled, "modeller");
-        Sec<ModelItem>(arac.CbModel, x => x.Ad == "CLIO IV (BH_)");
+        Sec(arac.CbModel, "CLIO IV (BH_)");
         await Bekle(() => arac.CbMotor.IsEnabled, "motorlar");
-        Sec<AracItem>(arac.CbMotor, x => x.Ktype == 100501);
+        Sec(arac.CbMotor, "1.5 dCi 90 (K9K 608 · Dizel · 90 HP)");
         await Bekle(() => arac.TxSayfa.Text == "Sayfa 1 / 2", "parçalar");
         Assert.Equal("Toplam 66 parça — çift tık ile detay", arac.TxToplam.Text);
 

@@ -42,9 +42,10 @@ public partial class AracIleAraView : UserControl
         // harfi yazmadan seçeneği görebilmek için.
         foreach (var acb in new[] { CbMarka, CbSeri, CbModel, CbMotor })
         {
-            acb.GotFocus += (_, _) =>
+            acb.GotFocus += (_, e) =>
             {
-                if (acb.ItemsSource != null && acb.IsEnabled)
+                if (e.NavigationMethod is Avalonia.Input.NavigationMethod.Pointer or Avalonia.Input.NavigationMethod.Tab
+                    && acb.ItemsSource != null && acb.IsEnabled)
                 {
                     acb.IsDropDownOpen = true;
                 }
