@@ -100,22 +100,21 @@ public class AracTestleri
         var pencere = Pencere(arac);
         // Kullanıcı gibi: kutuya tıklamak listesini açar, listedeki öğeye tıklamak onu seçer ve listeyi kapatır.
         static Visual Liste(AutoCompleteBox kutu) => kutu.GetVisualDescendants().OfType<Popup>().First().Child!;
+        static Visual Ac(AutoCompleteBox kutu)
+        {
+            Tikla(kutu);
+            Assert.True(kutu.IsDropDownOpen);
+            return Liste(kutu);
+        }
         static void Sec(AutoCompleteBox kutu, string ad)
         {
-            if (!kutu.IsDropDownOpen)
-            {
-                Tikla(kutu);
-                Assert.True(kutu.IsDropDownOpen);
-            }
-            Tikla(Liste(kutu), ad);
+            Tikla(kutu.IsDropDownOpen ? Liste(kutu) : Ac(kutu), ad);
             Assert.Equal(ad, kutu.SelectedItem?.ToString());
             Assert.False(kutu.IsDropDownOpen);
         }
 
         await Bekle(() => arac.CbMarka.ItemsSource is not null, "markalar");
-        Tikla(arac.CbMarka);
-        Assert.True(arac.CbMarka.IsDropDownOpen);
-        Assert.Equal(["FIAT", "RENAULT", "TOYOTA", "VOLKSWAGEN"], Metinler(Liste(arac.CbMarka)));
+        Assert.Equal(["FIAT", "RENAULT", "TOYOTA", "VOLKSWAGEN"], Metinler(Ac(arac.CbMarka)));
         Sec(arac.CbMarka, "RENAULT");
         await Bekle(() => arac.CbSeri.IsEnabled, "seriler");
         Sec(arac.CbSeri, "CLIO");
