@@ -49,8 +49,15 @@ public class AracTestleri
         Assert.Equal("✓  2 eşleşen araç — birini seçin", vin.TxDurum.Text);
         Assert.Equal(2, vin.PnAraclar.Children.Count);
         Assert.False(vin.GrAltPanel.IsVisible);
+        // İlk tıklanan Golf'ün parçaları geç gelirken ikincisi tıklanır: geciken cevap listeye karışmaz.
+        s.Beklet("/v1/arac-parca", "ktype=200101");
+        Tikla(vin.PnAraclar, "🚗 GOLF VI (5K1) 1.6 TDI");
+        await Bekle(() => s.Tutuluyor, "1.6 TDI'nin parçaları");
         Tikla(vin.PnAraclar, "🚗 GOLF VI (5K1) 2.0 TDI");
         await Bekle(() => Kartlar(vin.PnParcalar).Count == 9, "seçilen Golf'ün parçaları");
+        await s.Birak();
+        Assert.Equal(9, Kartlar(vin.PnParcalar).Count);
+        Assert.StartsWith("🚗 GOLF VI (5K1) 2.0 TDI · 9 parça", vin.TxParcaBaslik.Text);
 
         await Sorgula("WVWZZZ1KZ5W123456");   // model yılı 2005: Golf VI üretiminde değil
         Assert.Equal("😕  Bu VIN için eşleşen araç bulunamadı.", vin.TxDurum.Text);
@@ -126,10 +133,18 @@ public class AracTestleri
         Assert.Equal("Toplam 66 parça — çift tık ile detay", arac.TxToplam.Text);
 
         // Filtre çubuğu: kategori, marka ve kriter değeri listeyi sırayla daraltır.
+        // "Filtreler"in parçaları geç gelirken "Fren Sistemi" seçilir: geciken cevap listeye karışmaz.
         var filtre = arac.Filtre;
+        s.Beklet("/v1/arac-parca", "kategori_id=200");
+        filtre.TbKategori.Flyout!.ShowAt(filtre.TbKategori);
+        Tikla(filtre.PnKategoriListe, "Filtreler");
+        await Bekle(() => s.Tutuluyor && MetinVar(filtre.PnMarkaListe, "MANN-FILTER"), "Filtreler süzgeci");
         filtre.TbKategori.Flyout!.ShowAt(filtre.TbKategori);
         Tikla(filtre.PnKategoriListe, "Fren Sistemi");
         await Bekle(() => arac.TxToplam.Text == "Toplam 18 parça — çift tık ile detay", "kategori süzgeci");
+        await s.Birak();
+        Assert.Equal("Toplam 18 parça — çift tık ile detay", arac.TxToplam.Text);
+        Assert.Equal(18, Kartlar(arac.PnParcalar).Count);
 
         filtre.TbMarka.Flyout!.ShowAt(filtre.TbMarka);
         await Bekle(() => MetinVar(filtre.PnMarkaListe, "BOSCH") && !MetinVar(filtre.PnMarkaListe, "SACHS"), "kategoriye daralan markalar");

@@ -86,6 +86,21 @@ public class ParcaTestleri
         Tikla(gov, "• BOSCH 0 986 494 199   ← eskiyen   (çift tıkla)", kez: 2);
         await Bekle(() => gov.TxParcaNo.Text == "0 986 494 199", "eskiyen parça");
         Assert.Equal("Üretim dışı", gov.TxDurum.Text);
+
+        // Eskiyenin barkodları geç gelirken yenisine dönülür ve onunkiler açılır: geciken cevap onları ezmez.
+        const string yeni = "• BOSCH 0 986 494 526   → yeni   (çift tıkla)";
+        Tikla(gov.TbMuadil);
+        await Bekle(() => MetinVar(gov.PnMuadil, yeni), "yeni parça satırı");
+        s.Beklet("/v1/parca-ean", "id=1");
+        Tikla(gov.TbEan);
+        await Bekle(() => s.Tutuluyor, "eskiyenin barkodları");
+        Tikla(gov.TbMuadil);
+        Tikla(gov, yeni, kez: 2);
+        await Bekle(() => gov.TxParcaNo.Text == "0 986 494 526", "yeni parça");
+        Tikla(gov.TbEan);
+        await Bekle(() => MetinVar(gov.PnEan, "4047025241290"), "yeninin barkodları");
+        await s.Birak();
+        Assert.Equal(["4047025241290"], Metinler(gov.PnEan).Where(m => m.StartsWith("40")));
         pencere.Close();
     }
 

@@ -27,6 +27,7 @@ public partial class AracIleAraView : UserControl
     private bool _sonrakiVar;
     private const int Limit = 50;
     private bool _markaYuklendi;
+    private int _yuklemeNo;   // her parça yüklemesinde artar; eskimiş cevaplar atılır
 
     public AracIleAraView()
     {
@@ -347,6 +348,8 @@ public partial class AracIleAraView : UserControl
             return;
         }
 
+        var benim = ++_yuklemeNo;
+
         // Her yeni yüklemede eski sonucu temizle — sayfa geçişinde eski
         // tıklanabilir satırlar bir an daha üstte kalmasın, kullanıcı bir önceki
         // sayfanın ya da eski filtrenin parçasını açmayı denemesin.
@@ -359,6 +362,10 @@ public partial class AracIleAraView : UserControl
             var yol = $"/v1/arac-parca?tip={Uri.EscapeDataString(arac.Tip)}" +
                       $"&ktype={arac.Ktype}&limit={Limit}&s={_sayfa}" + FiltreQueryString();
             var json = await ApiClient.Instance.GetAsync(yol);
+            if (benim != _yuklemeNo)
+            {
+                return; // bu arada filtre/sayfa/motor değişti — yeni yükleme listeyi dolduruyor
+            }
             var sonuc = json.GetProperty("sonuc");
 
             _toplam = null;
@@ -421,6 +428,10 @@ public partial class AracIleAraView : UserControl
         }
         catch (Exception ex)
         {
+            if (benim != _yuklemeNo)
+            {
+                return;
+            }
             TxDurum.Text = "Hata: " + ex.Message;
             SayfalamaGizle();
         }

@@ -33,6 +33,7 @@ public partial class VinView : UserControl
     int? _sayfaSayisi;
     long? _toplam;
     bool _sonrakiVar;
+    int _yuklemeNo;   // her parça yüklemesinde artar; eskimiş cevaplar atılır
 
     public VinView()
     {
@@ -201,6 +202,7 @@ public partial class VinView : UserControl
     {
         if (_secimKtype == 0 || string.IsNullOrEmpty(_secimTip)) return;
 
+        var benim = ++_yuklemeNo;
         PnParcalar.Children.Clear();
         TxParcaBaslik.Text = "🚗 " + _secimAd + " — parçalar getiriliyor…";
         BtnIlk.IsEnabled = BtnOnceki.IsEnabled = BtnSonraki.IsEnabled = BtnSon.IsEnabled = false;
@@ -210,6 +212,7 @@ public partial class VinView : UserControl
             var url = $"/v1/arac-parca?tip={Uri.EscapeDataString(_secimTip)}&ktype={_secimKtype}&limit={Limit}&s={_sayfa}" + FiltreQueryString();
             // Cevap {sonuc, audit} zarfında — sayfalama (toplam/sonraki_var) `sonuc` içinden gelir.
             var r = await ApiClient.Instance.GetAsync(url);
+            if (benim != _yuklemeNo) return; // bu arada başka araç/filtre/sayfa seçildi
             var q = r.GetProperty("sonuc");
 
             _toplam = null; _sayfaSayisi = null;
@@ -257,6 +260,7 @@ public partial class VinView : UserControl
         }
         catch (Exception ex)
         {
+            if (benim != _yuklemeNo) return;
             TxParcaBaslik.Text = "Hata: " + ex.Message;
             SayfalamaGizle();
         }

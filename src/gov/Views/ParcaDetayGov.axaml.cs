@@ -324,7 +324,9 @@ public partial class ParcaDetayGov : UserControl
 
     private async Task KriterAsync()
     {
+        int benim = _aktifYukleme;
         var r = await ApiClient.Instance.GetAsync($"/v1/parca-kriter?id={_id}");
+        if (benim != _aktifYukleme) return; // farklı parça seçildi
         var sp = new StackPanel();
         int bol = 0;
         foreach (var e in r.GetProperty("sonuc").EnumerateArray())
@@ -343,7 +345,9 @@ public partial class ParcaDetayGov : UserControl
 
     private async Task OemAsync()
     {
+        int benim = _aktifYukleme;
         var r = await ApiClient.Instance.GetAsync($"/v1/parca-oem?id={_id}");
+        if (benim != _aktifYukleme) return; // farklı parça seçildi
         var sp = new StackPanel();
         int say = 0;
         foreach (var e in r.GetProperty("sonuc").EnumerateArray())
@@ -418,7 +422,9 @@ public partial class ParcaDetayGov : UserControl
 
     private async Task AracAsync()
     {
+        int benim = _aktifYukleme;
         var r = await ApiClient.Instance.GetAsync($"/v1/arac-uyumluluk?id={_id}");
+        if (benim != _aktifYukleme) return; // farklı parça seçildi
         var sp = new StackPanel();
         int say = 0;
         foreach (var e in r.GetProperty("sonuc").EnumerateArray())
@@ -469,7 +475,9 @@ public partial class ParcaDetayGov : UserControl
 
     private async Task GorselAsync()
     {
+        int benim = _aktifYukleme;
         var r = await ApiClient.Instance.GetAsync($"/v1/parca-gorsel?id={_id}");
+        if (benim != _aktifYukleme) return; // farklı parça seçildi
         // Parça foto'larını backend'den byte olarak çekip göster
         using var http = new System.Net.Http.HttpClient();
         int sayac = 0;
@@ -509,6 +517,7 @@ public partial class ParcaDetayGov : UserControl
                 card.Child = img;
                 ToolTip.SetTip(card, "Büyütmek için tıkla");
                 card.PointerPressed += (_, _) => BuyutGoster(bmp);
+                if (benim != _aktifYukleme) return; // farklı parça seçildi
                 PnGorsel.Children.Add(card);
                 sayac++;
             }
@@ -546,7 +555,9 @@ public partial class ParcaDetayGov : UserControl
 
     private async Task SetAsync()
     {
+        int benim = _aktifYukleme;
         var r = await ApiClient.Instance.GetAsync($"/v1/parca-set?id={_id}");
+        if (benim != _aktifYukleme) return; // farklı parça seçildi
         var d = r.GetProperty("sonuc");
         PnSet.Children.Clear();
         bool var_ = false;
@@ -641,7 +652,9 @@ public partial class ParcaDetayGov : UserControl
 
     private async Task MuadilAsync()
     {
+        int benim = _aktifYukleme;
         var r = await ApiClient.Instance.GetAsync($"/v1/parca-muadil?id={_id}");
+        if (benim != _aktifYukleme) return; // farklı parça seçildi
         var d = r.GetProperty("sonuc");
         PnMuadil.Children.Clear();
         if (d.ValueKind == JsonValueKind.Array && d.GetArrayLength() > 0)
@@ -667,7 +680,9 @@ public partial class ParcaDetayGov : UserControl
 
     private async Task NotAsync()
     {
+        int benim = _aktifYukleme;
         var r = await ApiClient.Instance.GetAsync($"/v1/parca-not?id={_id}");
+        if (benim != _aktifYukleme) return; // farklı parça seçildi
         var d = r.GetProperty("sonuc");
         PnNot.Children.Clear();
         if (d.ValueKind == JsonValueKind.Array && d.GetArrayLength() > 0)
@@ -718,7 +733,9 @@ public partial class ParcaDetayGov : UserControl
 
     private async Task AksesuarAsync()
     {
+        int benim = _aktifYukleme;
         var r = await ApiClient.Instance.GetAsync($"/v1/parca-aksesuar?id={_id}");
+        if (benim != _aktifYukleme) return; // farklı parça seçildi
         var d = r.GetProperty("sonuc");
         PnAksesuar.Children.Clear();
         if (d.ValueKind == JsonValueKind.Array && d.GetArrayLength() > 0)
@@ -750,7 +767,9 @@ public partial class ParcaDetayGov : UserControl
 
     private async Task EanAsync()
     {
+        int benim = _aktifYukleme;
         var r = await ApiClient.Instance.GetAsync($"/v1/parca-ean?id={_id}");
+        if (benim != _aktifYukleme) return; // farklı parça seçildi
         var d = r.GetProperty("sonuc");
         PnEan.Children.Clear();
         if (d.ValueKind == JsonValueKind.Array && d.GetArrayLength() > 0)
