@@ -16,34 +16,34 @@ public partial class GuncellemePencere : Window
 {
     private readonly GuncellemeBilgi _bilgi;
 
-    public static Task<bool> GosterAsync(Avalonia.Controls.Window ebeveyn, GuncellemeBilgi bilgi)
+    public static Task<bool> GosterAsync(Window ebeveyn, GuncellemeBilgi bilgi)
     {
         var w = new GuncellemePencere(bilgi);
         return w.ShowDialog<bool>(ebeveyn);
     }
 
-    public GuncellemePencere() : this(new GuncellemeBilgi { MevcutSurum = "0.0.0", YeniSurum = "0.0.0", Notlar = new System.Collections.Generic.List<string>() }) { }
+    public GuncellemePencere() : this(new GuncellemeBilgi { MevcutSurum = "0.0.0", YeniSurum = "0.0.0", Notlar = new List<string>() }) { }
     public GuncellemePencere(GuncellemeBilgi bilgi)
     {
         _bilgi = bilgi;
         InitializeComponent();
 
-        var basB = this.FindControl<TextBlock>("BasBaslik");
-        var surT = this.FindControl<TextBlock>("SurumTxt");
-        var kriK = this.FindControl<Border>("KritikKutu");
-        var erteB = this.FindControl<Button>("BtnErtele");
-        var notL = this.FindControl<ItemsControl>("NotlarListe");
-        var notB = this.FindControl<TextBlock>("NotlarBas");
+        var baslik = this.FindControl<TextBlock>("BasBaslik");
+        var surum = this.FindControl<TextBlock>("SurumTxt");
+        var kritikKutu = this.FindControl<Border>("KritikKutu");
+        var ertele = this.FindControl<Button>("BtnErtele");
+        var notlar = this.FindControl<ItemsControl>("NotlarListe");
+        var notlarBaslik = this.FindControl<TextBlock>("NotlarBas");
 
-        if (surT != null) surT.Text = $"v{bilgi.MevcutSurum}  →  v{bilgi.YeniSurum}";
+        if (surum != null) surum.Text = $"v{bilgi.MevcutSurum}  →  v{bilgi.YeniSurum}";
         if (bilgi.KritikMi)
         {
-            if (basB != null) basB.Text = "Zorunlu Güncelleme";
-            if (kriK != null) kriK.IsVisible = true;
-            if (erteB != null) erteB.IsVisible = false;
+            if (baslik != null) baslik.Text = "Zorunlu Güncelleme";
+            if (kritikKutu != null) kritikKutu.IsVisible = true;
+            if (ertele != null) ertele.IsVisible = false;
         }
-        if (notL != null) notL.ItemsSource = bilgi.Notlar;
-        if (notB != null && bilgi.Notlar.Count == 0) notB.IsVisible = false;
+        if (notlar != null) notlar.ItemsSource = bilgi.Notlar;
+        if (notlarBaslik != null && bilgi.Notlar.Count == 0) notlarBaslik.IsVisible = false;
 
         Loaded += async (_, _) => await IndirAsync();
     }
@@ -70,7 +70,7 @@ public partial class GuncellemePencere : Window
         }
     }
 
-    private void EerteleTikla(object? s, RoutedEventArgs e) => Close(false);
+    private void ErteleTikla(object? s, RoutedEventArgs e) => Close(false);
 
     private void BaslatTikla(object? s, RoutedEventArgs e)
     {
