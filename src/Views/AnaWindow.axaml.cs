@@ -33,7 +33,7 @@ public partial class AnaWindow : Window
             // Ekran koruma — sadece bu pencere
             EkranKoruma.Uygula(this);
             // Watermark — kisa key damgasi
-            var kisaKey = (ApiClient.Instance?.ApiKey ?? "??????");
+            var kisaKey = ApiClient.Instance?.ApiKey ?? "??????";
             kisaKey = kisaKey.Substring(0, Math.Min(6, kisaKey.Length)).ToUpper();
             Watermark.Ekle(this, kisaKey);
 
@@ -58,7 +58,7 @@ public partial class AnaWindow : Window
                             Height = Math.Max(600, ekranMantikliYuk - 60);
                     }
 
-                    WindowState = Avalonia.Controls.WindowState.Maximized;
+                    WindowState = WindowState.Maximized;
                 }
                 catch { }
             }, DispatcherPriority.Loaded);

@@ -19,11 +19,11 @@ public partial class ParcaDetayWindow : Window
         InitializeComponent();
         Opened += async (_, _) =>
         {
-            // §§ EkranKoruma — parça detayı + kullanıcı sızdırma izi
+            // Ekran koruma — parça detayı + kullanıcı sızdırma izi
             Services.EkranKoruma.Uygula(this);
-            var izK = (Services.ApiClient.Instance?.ApiKey ?? "??????");
-            Watermark.Ekle(this, izK[..Math.Min(6, izK.Length)].ToUpper());
-            // KAPLA kapısı: panel her zaman geniş masaüstünde açılır.
+            var anahtar = Services.ApiClient.Instance?.ApiKey ?? "??????";
+            Watermark.Ekle(this, anahtar[..Math.Min(6, anahtar.Length)].ToUpper());
+            // Panel her zaman geniş masaüstünde açılır.
             Avalonia.Threading.Dispatcher.UIThread.Post(() =>
             {
                 try { WindowState = WindowState.Maximized; } catch { }
