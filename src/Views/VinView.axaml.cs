@@ -18,10 +18,10 @@ using JalmeTor.KatalogExe.Services;
 namespace JalmeTor.KatalogExe.Views;
 
 /// <summary>
-/// VIN-/Fahrgestell-Nr.-Suche: 17-stellige VIN eingeben → passende Fahrzeuge (api /v1/vin).
-/// Es können mehrere Einträge passen (verschiedene Versionen/ktype) → mehrere Fahrzeugkarten.
-/// Fahrzeug-Karte anklicken → Filter (Hersteller/Kategorie/Arama) + Teileliste (arac-parca) + Seitennummerierung.
-/// Detay-Panel rechts zeigt die gewählte Teilenummer; links die Teileliste.
+/// VIN / şase no sorgusu: 17 karakterlik VIN girilir → eşleşen araçlar (api /v1/vin).
+/// Birden çok kayıt eşleşebilir (farklı versiyon/ktype) → birden çok araç kartı.
+/// Araç kartına tıkla → filtre (marka/kategori/arama) + parça listesi (arac-parca) + sayfalama.
+/// Sağdaki detay paneli seçilen parçayı gösterir; solda parça listesi.
 /// </summary>
 public partial class VinView : UserControl
 {
@@ -81,7 +81,7 @@ public partial class VinView : UserControl
             var r = await ApiClient.Instance.GetAsync("/v1/vin?sasi=" + Uri.EscapeDataString(vin));
             var root = r.GetProperty("sonuc");
 
-            // Liste: entweder doğrudan Dizi ya da { araclar: [...], toplam: N }
+            // Liste: ya doğrudan dizi ya da { araclar: [...], toplam: N }
             JsonElement araclarEl;
             long? toplam = null;
             if (root.ValueKind == JsonValueKind.Object && root.TryGetProperty("araclar", out var a))
@@ -105,7 +105,7 @@ public partial class VinView : UserControl
             TxDurum.Text = $"✓  {toplam ?? araclar.Count} eşleşen araç — birini seçin";
             TxDurum.Foreground = Al("BrOk");
 
-            // Fahrzeugkarten: anklicken → Filter + Teileliste
+            // Araç kartları: tıkla → filtre + parça listesi
             foreach (var ar in araclar) PnAraclar.Children.Add(AracKart(ar));
 
             AuditBanner.EkleUstune(PnAraclar, r);
@@ -140,12 +140,12 @@ public partial class VinView : UserControl
         var ad = !string.IsNullOrEmpty(S(a,"arac_adi")) ? S(a,"arac_adi") : (!string.IsNullOrEmpty(S(a,"tam_ad")) ? S(a,"tam_ad") : "?");
         var ktype = a.TryGetProperty("ktype", out var kt) && kt.ValueKind == JsonValueKind.Number ? kt.GetInt64() : 0;
         var tip = S(a, "arac_tip");
-        var motor = S(a, "motor_kodu");   // z.B. 8AR
+        var motor = S(a, "motor_kodu");   // örn. 8AR
         var gucHp = a.TryGetProperty("guc_hp", out var h) && h.ValueKind == JsonValueKind.Number ? h.GetInt32()+" HP" : "";
         var gucKw = a.TryGetProperty("guc_kw", out var w) && w.ValueKind == JsonValueKind.Number ? w.GetInt32()+" kW" : "";
-        var yakit = S(a, "yakit");        // z.B. Benzin
-        var pic = S(a, "uretim_bas"); var pit = S(a, "uretim_bit");
-        var yil = string.IsNullOrEmpty(pic) && string.IsNullOrEmpty(pit) ? "" : $"{Ay(pic)} → {(string.IsNullOrEmpty(pit) ? "güncel" : Ay(pit))}";
+        var yakit = S(a, "yakit");        // örn. Benzin
+        var bas = S(a, "uretim_bas"); var bit = S(a, "uretim_bit");
+        var yil = string.IsNullOrEmpty(bas) && string.IsNullOrEmpty(bit) ? "" : $"{Ay(bas)} → {(string.IsNullOrEmpty(bit) ? "güncel" : Ay(bit))}";
         var gucTxt = !string.IsNullOrEmpty(gucHp) && !string.IsNullOrEmpty(gucKw) ? $"{gucHp} ({gucKw})" : (!string.IsNullOrEmpty(gucHp) ? gucHp : gucKw);
 
         var kart = new Border
@@ -247,7 +247,7 @@ public partial class VinView : UserControl
                 return;
             }
 
-            var sonTxt = _sonrakiVar ? $"sonraki sayfa var →" : "son sayfa";
+            var sonTxt = _sonrakiVar ? "sonraki sayfa var →" : "son sayfa";
             TxParcaBaslik.Text = $"🚗 {_secimAd} · {gorunen} parça · {sonTxt}";
             TxToplam.Text = _toplam is null ? "Çift tık ile detay" : $"Toplam {_toplam:N0} parça — çift tık ile detay";
 
