@@ -88,8 +88,8 @@ public partial class HizliAramaView : UserControl
                     string marka = e.TryGetProperty("marka", out var m) ? (m.GetString() ?? "") : "";
                     string pno   = e.TryGetProperty("parca_no", out var p) ? (p.GetString() ?? "") : "";
                     string ad    = e.TryGetProperty("ad", out var a2) ? (a2.GetString() ?? "") : "";
-                    string ttipi = e.TryGetProperty("urun_tipi", out var tt) ? (tt.GetString() ?? "") : "";
-                    PnSonuc.Children.Add(ParcaKart(id, marka, pno, ad, ttipi));
+                    string tipi  = e.TryGetProperty("urun_tipi", out var tt) ? (tt.GetString() ?? "") : "";
+                    PnSonuc.Children.Add(ParcaKart(id, marka, pno, ad, tipi));
                     toplam++;
                 }
             TxDurum.Text = toplam == 0 ? "Sonuç bulunamadı." : $"✓  {toplam} parça — çift tıkla detay";
@@ -139,17 +139,16 @@ public partial class HizliAramaView : UserControl
         string yakit   = Str("yakit");
         string motor   = Str("motor_kodu");
         string kasa    = Str("kasa_tipi");
-        string URetim  = Str("uretim_bas");
-        string UUntil  = Str("uretim_bit");
+        string uretimBas = Str("uretim_bas");
+        string uretimBit = Str("uretim_bit");
         string marka   = Str("marka_ad");
         string model   = Str("model_ad");
 
         string Yk(string tarih) => tarih.Length >= 7 ? tarih[..7] : tarih;
-        string uretimMetin = (!string.IsNullOrEmpty(URetim) || !string.IsNullOrEmpty(UUntil))
-            ? (Yk(URetim) + " → " + (string.IsNullOrEmpty(UUntil) ? "güncel" : Yk(UUntil))) : "";
+        string uretimMetin = (!string.IsNullOrEmpty(uretimBas) || !string.IsNullOrEmpty(uretimBit))
+            ? (Yk(uretimBas) + " → " + (string.IsNullOrEmpty(uretimBit) ? "güncel" : Yk(uretimBit))) : "";
 
         // HP + kW birleşik gösterim: "136 HP (100 kW)"
-        gucMetin = "";
         if (!string.IsNullOrEmpty(gucHp) && !string.IsNullOrEmpty(gucKw))
             gucMetin = gucHp + " (" + gucKw + ")";
         else if (!string.IsNullOrEmpty(gucHp)) gucMetin = gucHp;
