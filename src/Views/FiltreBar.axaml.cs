@@ -147,8 +147,7 @@ public partial class FiltreBar : UserControl
                 };
             }
         }
-        sonuc = map.Values.OrderByDescending(k => k.Adet).ToList();
-        return sonuc;
+        return map.Values.OrderByDescending(k => k.Adet).ToList();
     }
 
     static List<MarkaKayit> YukleMarkalar(JsonElement s)
@@ -240,7 +239,7 @@ public partial class FiltreBar : UserControl
                     Text = ad, FontSize = 12.5,
                     Margin = new Thickness(10, 0, 0, 0),
                     VerticalAlignment = VerticalAlignment.Center,
-                    Foreground = Al(secili ? "BrMetin" : "BrMetin")
+                    Foreground = Al("BrMetin")
                 }
             }
         };
@@ -415,7 +414,7 @@ public partial class FiltreBar : UserControl
         var header = (k.Baslik ?? "");
         if (secilSayi > 0) header += $"  ({secilSayi})";
 
-        var icSol = new StackPanel { Spacing = 2 };
+        var degerler = new StackPanel { Spacing = 2 };
         // Gorunumde ilk 50 deger listelenir.
         foreach (var d in k.Degerler.Take(50))
         {
@@ -461,27 +460,26 @@ public partial class FiltreBar : UserControl
             sat.PointerExited += (s, e) => sat.Background = Brushes.Transparent;
             sat.PointerReleased += (s, e) =>
             {
-                if (!_secilenKriterler.TryGetValue(k.Id, out var tarti))
-                    _secilenKriterler[k.Id] = tarti = new HashSet<string>();
-                if (tarti.Contains(deger)) tarti.Remove(deger); else tarti.Add(deger);
-                if (tarti.Count == 0) _secilenKriterler.Remove(k.Id);
-                ((CheckBox)((Grid)((Border)s).Child).Children[0]).IsChecked = tarti.Contains(deger);
+                if (!_secilenKriterler.TryGetValue(k.Id, out var seciliDegerler))
+                    _secilenKriterler[k.Id] = seciliDegerler = new HashSet<string>();
+                if (seciliDegerler.Contains(deger)) seciliDegerler.Remove(deger); else seciliDegerler.Add(deger);
+                if (seciliDegerler.Count == 0) _secilenKriterler.Remove(k.Id);
+                ((CheckBox)((Grid)((Border)s).Child).Children[0]).IsChecked = seciliDegerler.Contains(deger);
                 KriterDurumuGuncelle();
                 ChiplereYansit();
                 BaslikGuncelle();
                 TetikleDegisim();
             };
-            icSol.Children.Add(sat);
+            degerler.Children.Add(sat);
         }
-        var ex = new Expander
+        return new Expander
         {
             Header = header,
-            Content = icSol,
+            Content = degerler,
             Margin = new Thickness(2, 2),
             FontSize = 12.5,
             FontWeight = FontWeight.SemiBold
         };
-        return ex;
     }
 
     void KriterDurumuGuncelle()
