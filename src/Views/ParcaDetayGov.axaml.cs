@@ -102,7 +102,7 @@ public partial class ParcaDetayGov : UserControl
     private async void SekmeTikla(object? s, RoutedEventArgs e)
     {
         if (s is not ToggleButton tb) return;
-        // ToggleButton toggle şey yapar; isim check zorla
+        // ToggleButton tıklanınca işaretini kaldırır; seçili sekme işaretli kalsın
         if (tb.IsChecked != true) { tb.IsChecked = true; return; }
         if (tb.Tag is not string t || !int.TryParse(t, out int idx)) return;
         await SekmeSecAsync(idx);
@@ -148,7 +148,7 @@ public partial class ParcaDetayGov : UserControl
 
     private void Debug(int idx, Exception ex)
     {
-        try { System.Console.WriteLine($"[ParcaDetayGov] tab {idx} hatasi: {ex.Message}"); } catch { }
+        try { Console.WriteLine($"[ParcaDetayGov] tab {idx} hatasi: {ex.Message}"); } catch { }
     }
 
     // ---- Yardımcılar ------------------------------------------
@@ -183,7 +183,7 @@ public partial class ParcaDetayGov : UserControl
             Foreground = Al("BrMetin2"),
             VerticalAlignment = Avalonia.Layout.VerticalAlignment.Center
         });
-        var yeni = new TextBlock
+        grid.Children.Add(new TextBlock
         {
             [Grid.ColumnProperty] = 1,
             Text = string.IsNullOrEmpty(birim) ? deger : deger + " " + birim,
@@ -192,8 +192,7 @@ public partial class ParcaDetayGov : UserControl
             Foreground = Al("BrMetin"),
             TextWrapping = TextWrapping.Wrap,
             VerticalAlignment = Avalonia.Layout.VerticalAlignment.Center
-        };
-        grid.Children.Add(yeni);
+        });
 
         return new Border
         {
@@ -218,7 +217,7 @@ public partial class ParcaDetayGov : UserControl
         };
     }
 
-    /// <summary>Sarma kart — StackPanel'i border içinde sararak radius kütlesi ver.</summary>
+    /// <summary>Sarma kart — StackPanel'i yuvarlak köşeli bir çerçeveyle sarar.</summary>
     private Border SarmaKart(StackPanel sp)
     {
         return new Border
@@ -408,9 +407,8 @@ public partial class ParcaDetayGov : UserControl
                 Child = grid
             };
 
-            string oemNo = no;
-            ToolTip.SetTip(row, "Tık veya sağ tık → " + oemNo + " panoya kopyalanır");
-            row.PointerReleased += async (_, _) => await KopyalaAsync(oemNo);
+            ToolTip.SetTip(row, "Tık veya sağ tık → " + no + " panoya kopyalanır");
+            row.PointerReleased += async (_, _) => await KopyalaAsync(no);
 
             sp.Children.Add(row);
             say++;
@@ -429,7 +427,7 @@ public partial class ParcaDetayGov : UserControl
         int say = 0;
         foreach (var e in r.GetProperty("sonuc").EnumerateArray())
         {
-            string family = S(e, "tam_ad");
+            string tamAd = S(e, "tam_ad");
             string motor = S(e, "motor_kodu");
             string guc = e.TryGetProperty("guc_kw", out var gv) && gv.ValueKind == JsonValueKind.Number
                 ? gv.GetInt32() + " kW" : "";
@@ -439,11 +437,11 @@ public partial class ParcaDetayGov : UserControl
             if (guc != "") detay.Append(detay.Length > 0 ? " · " : "").Append(guc);
             if (baslangic != "") detay.Append(detay.Length > 0 ? " · " : "").Append(baslangic);
 
-            // İki satırlı araç kartı: family (bold) + detay (ikincil metin)
+            // İki satırlı araç kartı: tam ad (kalın) + detay (ikincil metin)
             var kart = new StackPanel();
             kart.Children.Add(new TextBlock
             {
-                Text = "🚗 " + family,
+                Text = "🚗 " + tamAd,
                 FontSize = 13,
                 FontWeight = FontWeight.SemiBold,
                 Foreground = Al("BrMetin")
@@ -560,14 +558,14 @@ public partial class ParcaDetayGov : UserControl
         if (benim != _aktifYukleme) return; // farklı parça seçildi
         var d = r.GetProperty("sonuc");
         PnSet.Children.Clear();
-        bool var_ = false;
+        bool bolumVar = false;
 
         if (d.ValueKind == JsonValueKind.Object)
         {
             // 1) KİTLERSE: içindekiler liste
             if (d.TryGetProperty("icindekiler", out var ic) && ic.ValueKind == JsonValueKind.Array && ic.GetArrayLength() > 0)
             {
-                var_ = true;
+                bolumVar = true;
                 BolumBaslik(PnSet, "📦 Setin içindekiler");
                 var icSp = new StackPanel();
                 foreach (var e in ic.EnumerateArray())
@@ -587,7 +585,7 @@ public partial class ParcaDetayGov : UserControl
             // 2) AKSESUAR — bu parça bir ana parçanın aksesuar listesinde!
             if (d.TryGetProperty("aksesuarlar", out var ak) && ak.ValueKind == JsonValueKind.Array && ak.GetArrayLength() > 0)
             {
-                var_ = true;
+                bolumVar = true;
                 BolumBaslik(PnSet, "🎁 Bu aksesuar şu ana parçalara takılabiliyor");
                 var akSp = new StackPanel();
                 foreach (var e in ak.EnumerateArray())
@@ -595,10 +593,10 @@ public partial class ParcaDetayGov : UserControl
                     string marka = S(e, "ap_marka_adi");
                     string parcaNo = S(e, "ap_parca_no");
                     string ad = S(e, "ap_ad");
-                    long? ileid = e.TryGetProperty("ap_parca_id", out var lv) && lv.ValueKind == JsonValueKind.Number ? lv.GetInt64() : null;
-                    string oz = ileid.HasValue && ileid.Value > 0 ? "   (çift tıkla)" : "";
+                    long? anaId = e.TryGetProperty("ap_parca_id", out var lv) && lv.ValueKind == JsonValueKind.Number ? lv.GetInt64() : null;
+                    string oz = anaId.HasValue && anaId.Value > 0 ? "   (çift tıkla)" : "";
                     string etxt = (string.IsNullOrEmpty(marka) ? "" : marka + " ") + parcaNo + (string.IsNullOrEmpty(ad) ? "" : " — " + ad) + oz;
-                    akSp.Children.Add(SatirKart(etxt.Trim(), ileid, null));
+                    akSp.Children.Add(SatirKart(etxt.Trim(), anaId, null));
                 }
                 PnSet.Children.Add(SarmaKart(akSp));
             }
@@ -606,7 +604,7 @@ public partial class ParcaDetayGov : UserControl
             // 3) KÜME — bu parça bir kümede sayılıyor
             if (d.TryGetProperty("kume", out var kum) && kum.ValueKind == JsonValueKind.Array && kum.GetArrayLength() > 0)
             {
-                var_ = true;
+                bolumVar = true;
                 BolumBaslik(PnSet, "🔧 Kümede — birlikte kullanılan aksesuarlar");
                 var kSp = new StackPanel();
                 foreach (var e in kum.EnumerateArray())
@@ -625,7 +623,7 @@ public partial class ParcaDetayGov : UserControl
             // 4) ÜST KİT (varsa)
             if (d.TryGetProperty("ustler", out var ust) && ust.ValueKind == JsonValueKind.Array && ust.GetArrayLength() > 0)
             {
-                var_ = true;
+                bolumVar = true;
                 BolumBaslik(PnSet, "📦 Bu parça şu setlerin içinde");
                 var ustSp = new StackPanel();
                 foreach (var e in ust.EnumerateArray())
@@ -644,7 +642,7 @@ public partial class ParcaDetayGov : UserControl
             }
         }
 
-        if (!var_)
+        if (!bolumVar)
         {
             PnSet.Children.Add(Bos("Bu parça bir sete bağlı değil."));
         }
@@ -832,9 +830,8 @@ public partial class ParcaDetayGov : UserControl
                     Child = grid
                 };
 
-                string hedef = ean;
-                ToolTip.SetTip(row, "Tık veya sağ tık → " + hedef + " panoya kopyalanır");
-                row.PointerReleased += async (_, _) => await KopyalaAsync(hedef);
+                ToolTip.SetTip(row, "Tık veya sağ tık → " + ean + " panoya kopyalanır");
+                row.PointerReleased += async (_, _) => await KopyalaAsync(ean);
 
                 sp.Children.Add(row);
             }
