@@ -31,19 +31,19 @@ public partial class MarkaListesiView : UserControl
             _hepsi.Clear();
             var el = await ApiClient.Instance.GetAsync("/v1/marka-liste");
             var dizi = el.GetProperty("sonuc");
-            int tr = 0;
+            int trSayisi = 0;
             foreach (var r in dizi.EnumerateArray())
             {
                 long id = r.TryGetProperty("id", out var x) && x.ValueKind == JsonValueKind.Number ? x.GetInt64() : 0;
                 string ad = r.TryGetProperty("ad", out var y) ? (y.GetString() ?? "") : "";
-                bool tr_ = false;
+                bool trSatis = false;
                 if (r.TryGetProperty("tr_satis", out var z))
-                    tr_ = z.ValueKind switch { JsonValueKind.Number => z.GetInt32() != 0, JsonValueKind.True => true, JsonValueKind.False => false, JsonValueKind.String => z.GetString() == "1", _ => false };
+                    trSatis = z.ValueKind switch { JsonValueKind.Number => z.GetInt32() != 0, JsonValueKind.True => true, JsonValueKind.False => false, JsonValueKind.String => z.GetString() == "1", _ => false };
                 long sayi = r.TryGetProperty("parca_sayisi", out var w) && w.ValueKind == JsonValueKind.Number ? w.GetInt64() : 0;
-                if (tr_) tr++;
-                _hepsi.Add(new MarkaKayit { Id = id, Ad = ad, TrSatis = tr_, ParcaSayisi = sayi });
+                if (trSatis) trSayisi++;
+                _hepsi.Add(new MarkaKayit { Id = id, Ad = ad, TrSatis = trSatis, ParcaSayisi = sayi });
             }
-            TxToplam.Text = $"{_hepsi.Count:N0} marka · {tr:N0} TR'de";
+            TxToplam.Text = $"{_hepsi.Count:N0} marka · {trSayisi:N0} TR'de";
             LsMarkalar.ItemsSource = _hepsi;
         }
         catch (System.Exception ex)
