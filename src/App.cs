@@ -15,7 +15,6 @@ using Avalonia.Layout;
 using Avalonia.Input;
 using Avalonia.Styling;
 using Avalonia.Themes.Fluent;
-using JalmeTor.KatalogExe;
 
 namespace JalmeTor.KatalogExe
 {
