@@ -169,7 +169,7 @@ public partial class ParcaDetayGov : UserControl
         return Brushes.Gray;
     }
 
-    /// <summary>Gov tarzı satır kartı — alt çizgiyle ayrılmış iki sütun.</summary>
+    /// <summary>Satır kartı — alt çizgiyle ayrılmış iki sütun (etiket, değer).</summary>
     private Border Satir(string etiket, string deger, string? birim = null)
     {
         var grid = new Grid
