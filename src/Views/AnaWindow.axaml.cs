@@ -72,12 +72,12 @@ public partial class AnaWindow : Window
 
         // Topmost — ayar kalici
         Topmost = _ayar.UstteTut;
-        var tst = this.FindControl<Avalonia.Controls.Primitives.ToggleButton>("TgTopmost");
-        if (tst != null) tst.IsChecked = _ayar.UstteTut;
+        var tgTopmost = this.FindControl<Avalonia.Controls.Primitives.ToggleButton>("TgTopmost");
+        if (tgTopmost != null) tgTopmost.IsChecked = _ayar.UstteTut;
 
         // Tema — ayar kalici
-        var ttg = this.FindControl<Avalonia.Controls.Primitives.ToggleButton>("TgTema");
-        if (ttg != null) ttg.IsChecked = _ayar.Karanlik;
+        var tgTema = this.FindControl<Avalonia.Controls.Primitives.ToggleButton>("TgTema");
+        if (tgTema != null) tgTema.IsChecked = _ayar.Karanlik;
         if (Avalonia.Application.Current is { } app)
             app.RequestedThemeVariant = _ayar.Karanlik ? ThemeVariant.Dark : ThemeVariant.Light;
     }
