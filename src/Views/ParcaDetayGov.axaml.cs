@@ -153,6 +153,14 @@ public partial class ParcaDetayGov : UserControl
 
     // ---- Yardımcılar ------------------------------------------
 
+    /// <summary>Sekmenin verisini çeker; bu arada başka parça seçildiyse null döner.</summary>
+    private async Task<JsonElement?> SekmeVerisiAsync(string yol)
+    {
+        int benim = _aktifYukleme;
+        var r = await ApiClient.Instance.GetAsync(yol);
+        return benim == _aktifYukleme ? r : null;
+    }
+
     private static string S(JsonElement el, string ad)
     {
         if (!el.TryGetProperty(ad, out var v)) return "";
@@ -323,9 +331,7 @@ public partial class ParcaDetayGov : UserControl
 
     private async Task KriterAsync()
     {
-        int benim = _aktifYukleme;
-        var r = await ApiClient.Instance.GetAsync($"/v1/parca-kriter?id={_id}");
-        if (benim != _aktifYukleme) return; // farklı parça seçildi
+        if (await SekmeVerisiAsync($"/v1/parca-kriter?id={_id}") is not { } r) return; // farklı parça seçildi
         var sp = new StackPanel();
         int bol = 0;
         foreach (var e in r.GetProperty("sonuc").EnumerateArray())
@@ -344,9 +350,7 @@ public partial class ParcaDetayGov : UserControl
 
     private async Task OemAsync()
     {
-        int benim = _aktifYukleme;
-        var r = await ApiClient.Instance.GetAsync($"/v1/parca-oem?id={_id}");
-        if (benim != _aktifYukleme) return; // farklı parça seçildi
+        if (await SekmeVerisiAsync($"/v1/parca-oem?id={_id}") is not { } r) return; // farklı parça seçildi
         var sp = new StackPanel();
         int say = 0;
         foreach (var e in r.GetProperty("sonuc").EnumerateArray())
@@ -420,9 +424,7 @@ public partial class ParcaDetayGov : UserControl
 
     private async Task AracAsync()
     {
-        int benim = _aktifYukleme;
-        var r = await ApiClient.Instance.GetAsync($"/v1/arac-uyumluluk?id={_id}");
-        if (benim != _aktifYukleme) return; // farklı parça seçildi
+        if (await SekmeVerisiAsync($"/v1/arac-uyumluluk?id={_id}") is not { } r) return; // farklı parça seçildi
         var sp = new StackPanel();
         int say = 0;
         foreach (var e in r.GetProperty("sonuc").EnumerateArray())
@@ -473,9 +475,8 @@ public partial class ParcaDetayGov : UserControl
 
     private async Task GorselAsync()
     {
+        if (await SekmeVerisiAsync($"/v1/parca-gorsel?id={_id}") is not { } r) return; // farklı parça seçildi
         int benim = _aktifYukleme;
-        var r = await ApiClient.Instance.GetAsync($"/v1/parca-gorsel?id={_id}");
-        if (benim != _aktifYukleme) return; // farklı parça seçildi
         // Parça foto'larını backend'den byte olarak çekip göster
         using var http = new System.Net.Http.HttpClient();
         int sayac = 0;
@@ -553,9 +554,7 @@ public partial class ParcaDetayGov : UserControl
 
     private async Task SetAsync()
     {
-        int benim = _aktifYukleme;
-        var r = await ApiClient.Instance.GetAsync($"/v1/parca-set?id={_id}");
-        if (benim != _aktifYukleme) return; // farklı parça seçildi
+        if (await SekmeVerisiAsync($"/v1/parca-set?id={_id}") is not { } r) return; // farklı parça seçildi
         var d = r.GetProperty("sonuc");
         PnSet.Children.Clear();
         bool bolumVar = false;
@@ -650,9 +649,7 @@ public partial class ParcaDetayGov : UserControl
 
     private async Task MuadilAsync()
     {
-        int benim = _aktifYukleme;
-        var r = await ApiClient.Instance.GetAsync($"/v1/parca-muadil?id={_id}");
-        if (benim != _aktifYukleme) return; // farklı parça seçildi
+        if (await SekmeVerisiAsync($"/v1/parca-muadil?id={_id}") is not { } r) return; // farklı parça seçildi
         var d = r.GetProperty("sonuc");
         PnMuadil.Children.Clear();
         if (d.ValueKind == JsonValueKind.Array && d.GetArrayLength() > 0)
@@ -678,9 +675,7 @@ public partial class ParcaDetayGov : UserControl
 
     private async Task NotAsync()
     {
-        int benim = _aktifYukleme;
-        var r = await ApiClient.Instance.GetAsync($"/v1/parca-not?id={_id}");
-        if (benim != _aktifYukleme) return; // farklı parça seçildi
+        if (await SekmeVerisiAsync($"/v1/parca-not?id={_id}") is not { } r) return; // farklı parça seçildi
         var d = r.GetProperty("sonuc");
         PnNot.Children.Clear();
         if (d.ValueKind == JsonValueKind.Array && d.GetArrayLength() > 0)
@@ -731,9 +726,7 @@ public partial class ParcaDetayGov : UserControl
 
     private async Task AksesuarAsync()
     {
-        int benim = _aktifYukleme;
-        var r = await ApiClient.Instance.GetAsync($"/v1/parca-aksesuar?id={_id}");
-        if (benim != _aktifYukleme) return; // farklı parça seçildi
+        if (await SekmeVerisiAsync($"/v1/parca-aksesuar?id={_id}") is not { } r) return; // farklı parça seçildi
         var d = r.GetProperty("sonuc");
         PnAksesuar.Children.Clear();
         if (d.ValueKind == JsonValueKind.Array && d.GetArrayLength() > 0)
@@ -765,9 +758,7 @@ public partial class ParcaDetayGov : UserControl
 
     private async Task EanAsync()
     {
-        int benim = _aktifYukleme;
-        var r = await ApiClient.Instance.GetAsync($"/v1/parca-ean?id={_id}");
-        if (benim != _aktifYukleme) return; // farklı parça seçildi
+        if (await SekmeVerisiAsync($"/v1/parca-ean?id={_id}") is not { } r) return; // farklı parça seçildi
         var d = r.GetProperty("sonuc");
         PnEan.Children.Clear();
         if (d.ValueKind == JsonValueKind.Array && d.GetArrayLength() > 0)
