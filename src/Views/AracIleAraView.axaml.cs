@@ -28,6 +28,7 @@ public partial class AracIleAraView : UserControl
     private const int Limit = 50;
     private bool _markaYuklendi;
     private int _yuklemeNo;   // her parça yüklemesinde artar; eskimiş cevaplar atılır
+    private int _zincirNo;    // marka/seri/model her değiştiğinde artar; eskimiş seri/model/motor cevapları atılır
 
     public AracIleAraView()
     {
@@ -192,6 +193,7 @@ public partial class AracIleAraView : UserControl
         CbSeri.IsEnabled = CbModel.IsEnabled = CbMotor.IsEnabled = false;
         PnParcalar.Children.Clear();
         SayfalamaGizle();
+        var benim = ++_zincirNo;
 
         if (CbMarka.SelectedItem is not MarkaItem marka)
         {
@@ -201,6 +203,7 @@ public partial class AracIleAraView : UserControl
         try
         {
             var json = await ApiClient.Instance.GetAsync($"/v1/arac-seri?marka={marka.Id}");
+            if (benim != _zincirNo) return; // bu arada başka marka seçildi
             var sonuc = json.GetProperty("sonuc");
             _seriler.Clear();
             foreach (var s in sonuc.EnumerateArray())
@@ -228,6 +231,7 @@ public partial class AracIleAraView : UserControl
         CbModel.IsEnabled = CbMotor.IsEnabled = false;
         PnParcalar.Children.Clear();
         SayfalamaGizle();
+        var benim = ++_zincirNo;
 
         if (CbMarka.SelectedItem is not MarkaItem marka ||
             CbSeri.SelectedItem is not SeriItem seri)
@@ -239,6 +243,7 @@ public partial class AracIleAraView : UserControl
         {
             var json = await ApiClient.Instance.GetAsync(
                 $"/v1/arac-model?marka={marka.Id}&seri={Uri.EscapeDataString(seri.Ad)}");
+            if (benim != _zincirNo) return; // bu arada başka marka/seri seçildi
             var sonuc = json.GetProperty("sonuc");
             _modeller.Clear();
             foreach (var m in sonuc.EnumerateArray())
@@ -266,6 +271,7 @@ public partial class AracIleAraView : UserControl
         CbMotor.IsEnabled = false;
         PnParcalar.Children.Clear();
         SayfalamaGizle();
+        var benim = ++_zincirNo;
 
         if (CbModel.SelectedItem is not ModelItem mdl)
         {
@@ -275,6 +281,7 @@ public partial class AracIleAraView : UserControl
         try
         {
             var json = await ApiClient.Instance.GetAsync($"/v1/arac-motor?model={mdl.Id}");
+            if (benim != _zincirNo) return; // bu arada başka marka/seri/model seçildi
             var sonuc = json.GetProperty("sonuc");
             _araclar.Clear();
             foreach (var m in sonuc.EnumerateArray())

@@ -22,6 +22,7 @@ public partial class AracParcaWindow : Window
     private const int Limit = 50;
     private long _secilenMarkaId;
     private System.Threading.CancellationTokenSource? _aramaCts;
+    private int _yuklemeNo;   // her sayfa yüklemesinde artar; eskimiş cevaplar atılır
 
     // Sayfada yüklü parçalar — aramayı KENDİ BİLGİSAYARINDA (REST’e gitmeden) yapıyoruz
     private List<MarkaFiltre> _markalar = new();
@@ -133,6 +134,7 @@ public partial class AracParcaWindow : Window
 
     private async Task SayfaYukleAsync(int sayfa)
     {
+        var benim = ++_yuklemeNo;
         _sayfa = Math.Max(1, sayfa);
         PnParcalar.Children.Clear();
         _sayfaParcalar.Clear();
@@ -148,6 +150,7 @@ public partial class AracParcaWindow : Window
             var url = $"/v1/arac-parca?tip={Uri.EscapeDataString(_tip)}&ktype={_ktype}&limit={Limit}&s={_sayfa}"
                     + (_secilenMarkaId > 0 ? $"&marka_id[]={_secilenMarkaId}" : "");
             var j = await ApiClient.Instance.GetAsync(url);
+            if (benim != _yuklemeNo) return; // bu arada başka sayfa/marka istendi
             var sonuc = j.GetProperty("sonuc");
 
             if (sonuc.TryGetProperty("toplam", out var toplamEl) && toplamEl.ValueKind == JsonValueKind.Number)
@@ -196,9 +199,12 @@ public partial class AracParcaWindow : Window
 
             BtnIlk.IsEnabled = BtnOnceki.IsEnabled = _sayfa > 1;
             BtnSonraki.IsEnabled = _sonrakiVar;
+            // Arama kutusunda metin kaldıysa yeni sayfa da ona göre süzülür
+            if (!string.IsNullOrWhiteSpace(TxArama.Text)) AramaUygulaIstemci();
         }
         catch (Exception ex)
         {
+            if (benim != _yuklemeNo) return;
             PnParcalar.Children.Clear();
             TxDurum.Text = "Hata: " + ex.Message;
             TxDurum.Foreground = Al("BrHata");

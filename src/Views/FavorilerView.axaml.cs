@@ -12,6 +12,8 @@ namespace JalmeTor.KatalogExe.Views;
 /// <summary>Favoriler listesi — sol kayıt listesi + sağ "Parça Detay" gövdesi.</summary>
 public partial class FavorilerView : UserControl
 {
+    private int _yuklemeNo;   // her yüklemede artar; eskimiş cevaplar atılır
+
     public FavorilerView()
     {
         InitializeComponent();
@@ -26,12 +28,14 @@ public partial class FavorilerView : UserControl
 
     private async Task YukleAsync()
     {
+        var benim = ++_yuklemeNo;
         PnListe.Children.Clear();
         TxDurum.Text = "Yükleniyor…";
         TxDurum.Foreground = Al("BrMetin2");
         try
         {
             var j = await ApiClient.Instance.GetAsync("/v1/favori-liste");
+            if (benim != _yuklemeNo) return; // bu arada liste yeniden istendi
             var arr = j.GetProperty("sonuc");
             int n = 0;
             foreach (var it in arr.EnumerateArray())
@@ -47,6 +51,7 @@ public partial class FavorilerView : UserControl
         }
         catch (Exception ex)
         {
+            if (benim != _yuklemeNo) return;
             TxDurum.Text = "Hata: " + ex.Message;
             TxDurum.Foreground = Al("BrHata");
         }

@@ -29,6 +29,7 @@ public partial class FiltreBar : UserControl
     string _tip = "";
     long _ktype;
     bool _aktif;
+    int _fasetNo;   // her faset yüklemesinde ve araç temizlenince artar; eskimiş cevaplar atılır
 
     List<KategoriKayit> _kategoriler = new List<KategoriKayit>();
     List<MarkaKayit> _markalar = new List<MarkaKayit>();
@@ -73,6 +74,7 @@ public partial class FiltreBar : UserControl
         _tip = "";
         _ktype = 0;
         _aktif = false;
+        _fasetNo++;
         HerSeyiTemizle();                // Durum + UI + _secilen* sifirlanir
         AktiflikGuncelle(false);
         _kategoriler.Clear();
@@ -96,11 +98,13 @@ public partial class FiltreBar : UserControl
 
     async Task FaseteYukleAsync()
     {
+        var benim = ++_fasetNo;
         try
         {
             var path = $"/v1/kriter-faseti?tip={Uri.EscapeDataString(_tip)}&ktype={_ktype}";
             if (Durum.KategoriId.HasValue) path += $"&kategori_id={Durum.KategoriId.Value}";
             var root = await ApiClient.Instance.GetAsync(path);
+            if (benim != _fasetNo) return; // bu arada araç/kategori değişti ya da araç temizlendi
             var s = root.GetProperty("sonuc");
 
             _kategoriler = YukleKategoriler(s);

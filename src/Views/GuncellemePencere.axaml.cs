@@ -72,10 +72,14 @@ public partial class GuncellemePencere : Window
 
     private void ErteleTikla(object? s, RoutedEventArgs e) => Close(false);
 
-    private void BaslatTikla(object? s, RoutedEventArgs e)
+    private async void BaslatTikla(object? s, RoutedEventArgs e)
     {
         try { Guncelleyici.UygulaVeYenidenBaslat(_bilgi.Info); }
-        catch { Close(false); }
+        catch (System.Exception ex)
+        {
+            await MesajKutu.BilgiAsync(this, "Güncelleme uygulanamadı", ex.Message);
+            Close(false);
+        }
     }
 
     // klavye: Esc = ertele (zorunluysa yok)

@@ -13,6 +13,7 @@ namespace JalmeTor.KatalogExe.Views;
 public partial class HizliAramaView : UserControl
 {
     private static readonly string[] _turler = { "Otomatik", "Parça No", "OEM No", "VIN (Şase)" };
+    private int _aramaNo;   // her aramada artar; eskimiş cevaplar atılır
 
     public HizliAramaView()
     {
@@ -37,6 +38,7 @@ public partial class HizliAramaView : UserControl
     private async System.Threading.Tasks.Task AraAsync()
     {
         var kod = TxArama.Text?.Trim() ?? "";
+        var benim = ++_aramaNo;
         PnSonuc.Children.Clear();
         if (kod.Length < 2)
         {
@@ -58,6 +60,7 @@ public partial class HizliAramaView : UserControl
             if (tur == "VIN (Şase)" || tur == "VIN")
             {
                 var sonuc = await ApiClient.Instance.GetAsync($"/v1/vin?sasi={Uri.EscapeDataString(kod)}");
+                if (benim != _aramaNo) return; // bu arada yeni arama başladı
                 var sonEl = sonuc.GetProperty("sonuc");
                 JsonElement liste;
                 if (sonEl.ValueKind == System.Text.Json.JsonValueKind.Object && sonEl.TryGetProperty("araclar", out var v))
@@ -79,6 +82,7 @@ public partial class HizliAramaView : UserControl
             // Normal arama
             string ep = tur == "OEM No" ? "oem" : "ara";
             var r = await ApiClient.Instance.GetAsync($"/v1/{ep}?kod={Uri.EscapeDataString(kod)}");
+            if (benim != _aramaNo) return; // bu arada yeni arama başladı
             var sonuc2 = r.GetProperty("sonuc");
             int toplam = 0;
             if (sonuc2.ValueKind == System.Text.Json.JsonValueKind.Array)
@@ -97,11 +101,13 @@ public partial class HizliAramaView : UserControl
         }
         catch (ApiHata h)
         {
+            if (benim != _aramaNo) return;
             TxDurum.Text = h.HttpKod == 404 ? "Sonuç bulunamadı." : "✖  Hata: " + h.Message;
             TxDurum.Foreground = Al("BrHata");
         }
         catch (Exception ex)
         {
+            if (benim != _aramaNo) return;
             TxDurum.Text = "✖  Hata: " + ex.Message;
             TxDurum.Foreground = Al("BrHata");
         }

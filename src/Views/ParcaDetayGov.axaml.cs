@@ -124,6 +124,7 @@ public partial class ParcaDetayGov : UserControl
         if (_yuklenen.Contains(idx)) return;
 
         int benim = _aktifYukleme;
+        _yuklenen.Add(idx); // yüklenirken yeniden seçilen sekme ikinci kez yüklenmesin
         try
         {
             switch (idx)
@@ -138,11 +139,15 @@ public partial class ParcaDetayGov : UserControl
                 case 7: await AksesuarAsync(); break;
                 case 8: await EanAsync(); break;
             }
-            if (benim == _aktifYukleme) _yuklenen.Add(idx);
         }
         catch (Exception ex)
         {
             Debug(idx, ex);
+            if (benim != _aktifYukleme) return; // farklı parça seçildi
+            _yuklenen.Remove(idx);
+            Panel[] pns = { PnKriter, PnOem, PnArac, PnGorsel, PnSet, PnMuadil, PnNot, PnAksesuar, PnEan };
+            pns[idx].Children.Clear();
+            pns[idx].Children.Add(Bos("Hata: " + ex.Message));
         }
     }
 
@@ -522,7 +527,7 @@ public partial class ParcaDetayGov : UserControl
             }
             catch { }
         }
-        if (sayac == 0) PnGorsel.Children.Add(Bos("Görsel yok."));
+        if (sayac == 0 && benim == _aktifYukleme) PnGorsel.Children.Add(Bos("Görsel yok."));
     }
 
     private void BuyutGoster(Avalonia.Media.Imaging.Bitmap bmp)
@@ -719,7 +724,7 @@ public partial class ParcaDetayGov : UserControl
                     Child = kart
                 });
             }
-            PnNot.Children.Add(SarmaKart(sp));
+            PnNot.Children.Add(sp.Children.Count > 0 ? SarmaKart(sp) : Bos("Montaj notu yok."));
         }
         else PnNot.Children.Add(Bos("Montaj notu yok."));
     }

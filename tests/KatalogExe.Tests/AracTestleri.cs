@@ -1,7 +1,9 @@
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.Primitives;
+using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
+using Avalonia.Input;
 using Avalonia.VisualTree;
 using JalmeTor.KatalogExe.Views;
 using Xunit;
@@ -81,8 +83,13 @@ public class AracTestleri
         await Task.Delay(300);
         Assert.Equal(50, Kartlar(arac.PnParcalar).Count);
 
+        // VALEO'nun parçaları geç gelirken BOSCH seçilir: geciken cevap listeyi ezmez.
+        s.Beklet("/v1/arac-parca", "marka_id");
+        arac.CbMarka.SelectedItem = arac.CbMarka.Items.OfType<MarkaFiltre>().First(m => m.Ad == "VALEO");
+        await Bekle(() => s.Tutuluyor, "VALEO parçaları");
         arac.CbMarka.SelectedItem = arac.CbMarka.Items.OfType<MarkaFiltre>().First(m => m.Ad == "BOSCH");
         await Bekle(() => arac.TxSayfa.Text == "Sayfa 1 / 1", "BOSCH parçaları");
+        await s.Birak();
         var bosch = Kartlar(arac.PnParcalar);
         Assert.InRange(bosch.Count, 2, 49);
         Assert.All(bosch, k => Assert.Equal("BOSCH", k.Marka));
@@ -95,6 +102,12 @@ public class AracTestleri
         var detay = await Acilan<ParcaDetayWindow>(() => Tikla(arac.PnParcalar, "0 986 494 526", kez: 2));
         await Bekle(() => detay.Govde.TxParcaNo.Text == "0 986 494 526", "parça detayı");
         detay.Close();
+
+        // Arama kutusunda metin varken bütün markalara dönülür: yeni liste de aramaya göre süzülür.
+        arac.CbMarka.SelectedIndex = 0;
+        await Bekle(() => arac.TxSayfa.Text == "Sayfa 1 / 2", "bütün markalar");
+        Assert.NotEmpty(Kartlar(arac.PnParcalar));
+        Assert.All(Kartlar(arac.PnParcalar), k => Assert.StartsWith("0 986 494", k.No));
         arac.Close();
         pencere.Close();
     }
@@ -122,8 +135,15 @@ public class AracTestleri
 
         await Bekle(() => arac.CbMarka.ItemsSource is not null, "markalar");
         Assert.Equal(["FIAT", "RENAULT", "TOYOTA", "VOLKSWAGEN"], Metinler(Ac(arac.CbMarka)));
+        // VOLKSWAGEN'in serileri geç gelirken kutuya RENAULT yazılıp seçilir: geciken cevap seri listesini ezmez.
+        s.Beklet("/v1/arac-seri", "marka=2");
+        Sec(arac.CbMarka, "VOLKSWAGEN");
+        await Bekle(() => s.Tutuluyor, "VOLKSWAGEN serileri");
+        pencere.KeyPressQwerty(PhysicalKey.A, RawInputModifiers.Control);
+        pencere.KeyTextInput("REN");
         Sec(arac.CbMarka, "RENAULT");
         await Bekle(() => arac.CbSeri.IsEnabled, "seriler");
+        await s.Birak();
         Sec(arac.CbSeri, "CLIO");
         await Bekle(() => arac.CbModel.IsEnabled, "modeller");
         Sec(arac.CbModel, "CLIO IV (BH_)");
@@ -159,7 +179,14 @@ public class AracTestleri
         Assert.Equal(["0 986 494 199", "0 986 494 526"], Kartlar(arac.PnParcalar).Select(k => k.No));
         Assert.Contains("Kalınlık: 17.5", Metinler(filtre.PnChipler));
 
+        // Kategori süzgeci yüklenirken araç temizlenir: geciken süzgeç listeleri yeniden doldurmaz.
+        s.Beklet("/v1/kriter-faseti", "ktype=100501");
+        filtre.TbKategori.Flyout!.ShowAt(filtre.TbKategori);
+        Tikla(filtre.PnKategoriListe, "Hepsi");
+        await Bekle(() => s.Tutuluyor && arac.TxDurum.Text!.StartsWith("✓"), "Hepsi süzgeci");
         Bas(arac.BtnTemizle);
+        await s.Birak();
+        Assert.Empty(filtre.PnMarkaListe.Children);
         Assert.Null(arac.CbMarka.SelectedItem);
         Assert.False(arac.CbSeri.IsEnabled || arac.CbModel.IsEnabled || arac.CbMotor.IsEnabled);
         Assert.Empty(arac.PnParcalar.Children);

@@ -45,7 +45,13 @@ public class ParcaTestleri
 
         await Ara("A");
         Assert.Equal("En az 2 karakter girin.", hizli.TxDurum.Text);
+        // Önceki aramanın cevabı geç gelirken yenisi yapılır: geciken cevap sonuçlara karışmaz.
+        s.Beklet("/v1/ara", "1987432004");
+        hizli.TxArama.Text = "BOSCH 1987432004";
+        Bas(Dugme(hizli, "Ara"));
+        await Bekle(() => s.Tutuluyor, "önceki arama");
         await Ara("XYZ 999999");
+        await s.Birak();
         Assert.Equal("Sonuç bulunamadı.", hizli.TxDurum.Text);
         Assert.Empty(hizli.PnSonuc.Children);
         pencere.Close();
@@ -86,6 +92,8 @@ public class ParcaTestleri
         Tikla(gov, "• BOSCH 0 986 494 199   ← eskiyen   (çift tıkla)", kez: 2);
         await Bekle(() => gov.TxParcaNo.Text == "0 986 494 199", "eskiyen parça");
         Assert.Equal("Üretim dışı", gov.TxDurum.Text);
+        Tikla(gov.TbNot);   // notunun metni boş: boş kart değil, "not yok" iletisi
+        await Bekle(() => MetinVar(gov.PnNot, "Montaj notu yok."), "boş not");
 
         // Eskiyenin barkodları geç gelirken yenisine dönülür ve onunkiler açılır: geciken cevap onları ezmez.
         const string yeni = "• BOSCH 0 986 494 526   → yeni   (çift tıkla)";
@@ -101,6 +109,11 @@ public class ParcaTestleri
         await Bekle(() => MetinVar(gov.PnEan, "4047025241290"), "yeninin barkodları");
         await s.Birak();
         Assert.Equal(["4047025241290"], Metinler(gov.PnEan).Where(m => m.StartsWith("40")));
+
+        // Sunucuya ulaşılamazken açılan sekme hatayı kendisi gösterir.
+        await s.DisposeAsync();
+        Tikla(gov.TbNot);
+        await Bekle(() => Metinler(gov.PnNot) is [var m] && m.StartsWith("Hata: "), "sekme hatası");
         pencere.Close();
     }
 
@@ -118,10 +131,15 @@ public class ParcaTestleri
 
         Bas(gov.BtnFavori);
         await Bekle(() => MetinVar(gov, "⭐ Favoriye eklendi"), "favori bildirimi");
+        // Açılıştaki yükleme geç gelirken Yenile'ye basılır: kayıt iki kez listelenmez.
+        s.Beklet("/v1/favori-liste", "");
         var favoriler = new FavorilerView();
         var favPencere = Pencere(favoriler);
+        await Bekle(() => s.Tutuluyor, "açılıştaki yükleme");
         Bas(Dugme(favoriler, "↻ Yenile"));
         await Bekle(() => MetinVar(favoriler.PnListe, "BOSCH 0 986 494 526"), "favori listesi");
+        await s.Birak();
+        Assert.Single(favoriler.PnListe.Children);
         Tikla(favoriler.PnListe, "BOSCH 0 986 494 526");
         await Bekle(() => favoriler.Govde.TxParcaNo.Text == "0 986 494 526", "favoriden detay");
         favPencere.Close();
@@ -134,9 +152,14 @@ public class ParcaTestleri
         await Bekle(() => ayri.Govde.TxParcaNo.Text == "0 986 494 526", "ayrı pencere");
         ayri.Close();
 
+        // Görsel inerken sekmeden çıkılıp geri dönülür: görsel iki kez eklenmez.
+        s.Beklet("/gorsel/balata.png", "");
         Tikla(gov.TbGorsel);
-        await Bekle(() => gov.PnGorsel.GetVisualDescendants().OfType<Image>().Any(), "görsel");
-        var kart = gov.PnGorsel.GetVisualDescendants().OfType<Image>().First();
+        await Bekle(() => s.Tutuluyor, "görselin inmesi");
+        Tikla(gov.TbKriter);
+        Tikla(gov.TbGorsel);
+        await s.Birak();
+        var kart = gov.PnGorsel.GetVisualDescendants().OfType<Image>().Single();
         var buyuk = await Acilan<Window>(() => Tikla(kart));
         Assert.Equal("Görsel", buyuk.Title);
         Assert.NotNull(buyuk.GetVisualDescendants().OfType<Image>().Single().Source);

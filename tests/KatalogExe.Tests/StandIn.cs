@@ -11,7 +11,7 @@ namespace JalmeTor.KatalogExe.Tests;
 public sealed class StandIn : IAsyncDisposable
 {
     readonly WebApplication _app;
-    readonly TaskCompletionSource _birak = new(TaskCreationOptions.RunContinuationsAsynchronously);
+    TaskCompletionSource _birak = new(TaskCreationOptions.RunContinuationsAsynchronously);
     (string Yol, string Sorgu)? _tutulacak;
     bool _yanitlandi;
     public string Anahtar { get; } = "kt_" + Guid.NewGuid().ToString("N")[..16];
@@ -39,7 +39,12 @@ public sealed class StandIn : IAsyncDisposable
     public bool Tutuluyor { get; private set; }
 
     /// <summary>Yolu ve sorgusu uyan ilk isteği Birak() çağrılana dek sunucuda bekletir: yavaş bir cevap.</summary>
-    public void Beklet(string yol, string sorguParcasi) => _tutulacak = (yol, sorguParcasi);
+    public void Beklet(string yol, string sorguParcasi)
+    {
+        _birak = new(TaskCreationOptions.RunContinuationsAsynchronously);
+        Tutuluyor = _yanitlandi = false;
+        _tutulacak = (yol, sorguParcasi);
+    }
 
     /// <summary>Bekletilen isteği cevaplatır ve geciken cevabın istemcide işlenmesine zaman tanır.</summary>
     public async Task Birak()
